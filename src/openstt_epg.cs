@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using TvDatabase;
 using System.Collections.Generic;
-using TvLibrary.Log;
 
 namespace Mompt
 {

@@ -3,10 +3,6 @@ using System.Collections;
 using TvControl;
 using TvDatabase;
 using TvEngine;
-using TvEngine.Events;
-using TvLibrary.Implementations;
-using TvLibrary.Implementations.Analog;
-using TvLibrary.Streaming;
 using System.IO;
 
 

@@ -7,7 +7,7 @@ namespace Mompt
 	
 	public class Log{
 		
-		private static String  path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Team MediaPortal\MediaPortal TV Server\log\MoMPt.txt";
+		private static String  path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Team MediaPortal", "MediaPortal TV Server", "log", "MoMPt.txt");
 
 		public static void Clear() {
 			TextWriter tw = new StreamWriter(path,false);

@@ -124,8 +124,9 @@ namespace Mompt
                     command = StartProcess(kbVideo, kbAudio, transcodeVideo, transcodeAudio, access, fileName);
                 }
                 else
-                    if (proc.Responding)
+                    if (proc.HasExited)
                     {
+                        command = StartProcess(kbVideo, kbAudio, transcodeVideo, transcodeAudio, access, fileName);
                     }
 
             }

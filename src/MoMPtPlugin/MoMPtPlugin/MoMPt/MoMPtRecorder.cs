@@ -133,6 +133,7 @@ namespace Mompt
                 if (!Util.ExistsFile(config.ServerRecordings, name))
                 {
                     TranscodeEngine transE = new TranscodeEngine();
+                    transE.StreamURL = rec.FileName;
                     transE.TranscodingAndSaving(0.5, 1024, 128, true, true, name);
                 }
 

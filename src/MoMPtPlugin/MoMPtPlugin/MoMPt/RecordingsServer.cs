@@ -49,7 +49,7 @@ namespace Mompt
 
             try
             {
-                reader = new StreamReader(config.ServerRecordings + "Data\\Mime.Dat");
+                reader = new StreamReader(config.ServerRecordings + "Data" + Util.Separator + "Mime.Dat");
                 while ((sLine = reader.ReadLine()) != null)
                 {
                     sLine = sLine.Trim();

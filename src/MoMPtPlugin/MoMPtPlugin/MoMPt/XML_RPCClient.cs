@@ -53,7 +53,7 @@ namespace Mompt
      static void Main(string[] args)
         {
           
-            XML_RPCClient client = new XML_RPCClient("http://192.168.1.156:5678/gmediaportal.rem");
+            XML_RPCClient client = new XML_RPCClient(args.Length > 0 ? args[0] : "http://192.168.1.156:5678/gmediaportal.rem");
             client.Run();
         }
 

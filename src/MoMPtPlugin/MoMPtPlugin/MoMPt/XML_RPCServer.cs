@@ -45,7 +45,7 @@ namespace Mompt
                 vlc = new TranscodeEngine();
 
                 new RecordingsServer();
-               
+                createAllvideoCenterFiles();
             }
             catch (Exception ex)
             {
@@ -61,6 +61,7 @@ namespace Mompt
             vcfp.generateSPF(config.ServiceFileVCPath);
             vcfp.generateRSSDl(config.RSSDownloadingVCPath);
             vcfp.generateXmlTv(config.XmlTVPath);
+            vcfp.generateRSSSt(config.RSSStreamingVCPath);
             
              
 
@@ -68,6 +69,12 @@ namespace Mompt
 
         public void Stop()
         {
+        }
+
+        // published for the plugin's life, not for the default lease of five idle minutes
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
 

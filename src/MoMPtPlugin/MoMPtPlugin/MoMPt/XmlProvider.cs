@@ -248,6 +248,13 @@ namespace Mompt
 
                     String entry = sectionEntry.Key.Substring(5);
 
+                    if ((IsElementCreated == true) && (parentNode != grandparent))
+                    {
+                        // the section was found, not created: the entry starts a new one beside it
+                        XmlElement newSection = document.CreateElement(parentNode.Prefix, parentNode.LocalName, parentNode.NamespaceURI);
+                        parentNode = parentNode.ParentNode.AppendChild(newSection);
+                    }
+
                     XmlNode newNode = parentNode.SelectSingleNode(GetSectionsPath(entry));
 
                     if (newNode == null)
