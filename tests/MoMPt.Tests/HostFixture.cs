@@ -23,7 +23,7 @@ namespace Mompt.Tests
             string recordings = Path.Combine(RunFolder, "recordings");
             if (Directory.Exists(recordings))
                 Directory.Delete(recordings, true);
-            foreach (string file in Directory.GetFiles(Path.Combine(RunFolder, "momptServer"), "*.asf"))
+            foreach (string file in Directory.GetFiles(Path.Combine(RunFolder, "momptServer")))
                 File.Delete(file);
             File.WriteAllText(Path.Combine(RunFolder, "momptServer", "first.asf"), "first");
             File.WriteAllText(Path.Combine(RunFolder, "momptServer", "second.asf"), "second!");

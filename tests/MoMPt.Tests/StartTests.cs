@@ -35,11 +35,13 @@ namespace Mompt.Tests
         [Fact]
         public void FileServerGivesAFileWithItsMimeTypeOr404()
         {
-            HttpWebResponse found = Get("/second.asf");
-            Assert.Equal(HttpStatusCode.OK, found.StatusCode);
-            Assert.Equal("video/x-ms-asf", found.ContentType);
-            Assert.Equal("second!", new StreamReader(found.GetResponseStream()).ReadToEnd());
-            Assert.Equal(HttpStatusCode.NotFound, Get("/missing.asf").StatusCode);
+            HttpStatusCode status;
+            string type;
+            Assert.Equal("second!", Get("/second.asf", out status, out type));
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal("video/x-ms-asf", type);
+            Get("/missing.asf", out status, out type);
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
         [Fact]
@@ -69,15 +71,23 @@ namespace Mompt.Tests
             return document;
         }
 
-        internal static HttpWebResponse Get(string path)
+        // a file of the file server: its body, status and type
+        internal static string Get(string path, out HttpStatusCode status, out string type)
         {
+            HttpWebResponse response;
             try
             {
-                return (HttpWebResponse)WebRequest.Create("http://127.0.0.1:5680" + path).GetResponse();
+                response = (HttpWebResponse)WebRequest.Create("http://127.0.0.1:5680" + path).GetResponse();
             }
             catch (WebException ex)
             {
-                return (HttpWebResponse)ex.Response;
+                response = (HttpWebResponse)ex.Response;
+            }
+            using (response)
+            {
+                status = response.StatusCode;
+                type = response.ContentType;
+                return new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
         }
     }
