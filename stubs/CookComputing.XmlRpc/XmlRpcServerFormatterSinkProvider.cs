@@ -14,10 +14,6 @@ namespace CookComputing.XmlRpc
 {
     public class XmlRpcServerFormatterSinkProvider : IServerChannelSinkProvider
     {
-        public XmlRpcServerFormatterSinkProvider()
-        {
-        }
-
         // The form .NET Remoting calls for a provider named in a configuration file.
         public XmlRpcServerFormatterSinkProvider(IDictionary properties, ICollection providerData)
         {

@@ -55,14 +55,14 @@ namespace Mompt.Tests
             Assert.Equal(sport, schedule.idChannel);
             Assert.Equal(DateTime.Parse("2026-12-20 20:00"), DateTime.Parse(schedule.startTime));
             Assert.Equal(DateTime.Parse("2026-12-20 22:00"), DateTime.Parse(schedule.endTime));
-            Assert.Contains("TV server: new schedule", host.Output);
 
             host.Server.SchedulerCancel(schedule.idSchedule);
             Assert.DoesNotContain(host.Server.ScheduleList(), s => s.idSchedule == schedule.idSchedule);
 
             host.Server.SchedulerStart();
             host.Server.SchedulerStop();
-            HostFixture.WaitFor(() => host.Output.Contains("TV server: scheduler started") && host.Output.Contains("TV server: scheduler stopped"));
+            HostFixture.WaitFor(() => host.Output.Contains("TV server: new schedule")
+                && host.Output.Contains("TV server: scheduler started") && host.Output.Contains("TV server: scheduler stopped"));
         }
 
         [Fact]
