@@ -19,7 +19,7 @@ namespace CookComputing.XmlRpc
 
         public static void WriteRequest(Stream stream, string methodName, object[] args)
         {
-            using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            using (XmlWriter writer = CreateWriter(stream))
             {
                 writer.WriteStartElement("methodCall");
                 writer.WriteElementString("methodName", methodName);
@@ -30,7 +30,7 @@ namespace CookComputing.XmlRpc
 
         public static void WriteResponse(Stream stream, object result)
         {
-            using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            using (XmlWriter writer = CreateWriter(stream))
             {
                 writer.WriteStartElement("methodResponse");
                 WriteParams(writer, new object[] { result });
@@ -40,7 +40,7 @@ namespace CookComputing.XmlRpc
 
         public static void WriteFault(Stream stream, string message)
         {
-            using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            using (XmlWriter writer = CreateWriter(stream))
             {
                 writer.WriteStartElement("methodResponse");
                 writer.WriteStartElement("fault");
@@ -59,6 +59,11 @@ namespace CookComputing.XmlRpc
                 throw new Exception(((Fault)ReadValue(fault, typeof(Fault))).faultString);
             }
             return ReadValue((XmlElement)response.SelectSingleNode("/methodResponse/params/param/value"), type);
+        }
+
+        private static XmlWriter CreateWriter(Stream stream)
+        {
+            return XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) });
         }
 
         private static void WriteParams(XmlWriter writer, object[] args)

@@ -73,7 +73,6 @@ namespace CookComputing.XmlRpc
                     new Header("__TypeName", method.DeclaringType.AssemblyQualifiedName),
                     new Header("__MethodSignature", Array.ConvertAll(parameters, parameter => parameter.ParameterType)),
                     new Header("__Args", args) });
-                sinkStack.Push(this, null);
                 next.ProcessMessage(sinkStack, call, requestHeaders, null, out responseMsg, out responseHeaders, out responseStream);
                 IMethodReturnMessage result = (IMethodReturnMessage)responseMsg;
                 if (result.Exception != null)
