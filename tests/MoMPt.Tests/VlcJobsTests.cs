@@ -21,20 +21,22 @@ namespace Mompt.Tests
         [Fact]
         public void RecorderStopSavesTranscodesAndServesTheRecording()
         {
-            string name = Record();
+            string url;
+            string name = Record(out url);
             Assert.True(File.Exists(Path.Combine(HostFixture.RunFolder, "recordings", name + ".ts")));
             HostFixture.WaitFor(() => File.Exists(Transcoded(name)));
             HttpStatusCode status;
             string type;
-            StartTests.Get("/" + name + ".asf", out status, out type);
+            string body = StartTests.Get(new Uri(url).AbsolutePath, out status, out type);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal("video/x-ms-asf", type);
+            Assert.Equal(File.ReadAllText(Transcoded(name)), body);
         }
 
         [Fact]
         public void TranscodeAllGivesEachRecordingWithoutAFileOne()
         {
-            string name = Record();
+            string name = Record(out _);
             HostFixture.WaitFor(() => File.Exists(Transcoded(name)));
             File.Delete(Transcoded(name));
 
@@ -46,7 +48,7 @@ namespace Mompt.Tests
         [Fact]
         public void RecordingTranscodeAndStreamStreamsServesOrAnswersEmpty()
         {
-            string name = Record();
+            string name = Record(out _);
             int id = host.Server.RecordingList().Single(r => r.fileName == name).idRecording;
             HostFixture.WaitFor(() => File.Exists(Transcoded(name)));
             Assert.Equal("http://127.0.0.1:5680/" + name + ".asf", host.Server.TranscodeAndStreamRecording(id));
@@ -87,15 +89,15 @@ namespace Mompt.Tests
             }
         }
 
-        // records a moment of live TV, stops the recording and answers its name
-        private string Record()
+        // records a moment of live TV, stops the recording and answers its name and the URL that recorder.stop answered
+        private string Record(out string url)
         {
             host.Server.StartTimeshift(host.ChannelId("Sport Plus"));
             Assert.True(host.Server.RecorderStart());
-            string url = host.Server.RecordingStop();
+            url = host.Server.RecordingStop();
             host.Server.StopTimeshift();
             Assert.StartsWith("http://127.0.0.1:5680/mompt-", url);
-            return url.Substring(url.LastIndexOf('/') + 1);
+            return Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath);
         }
 
         private static string Transcoded(string name)
