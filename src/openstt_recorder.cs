@@ -158,7 +158,7 @@ namespace Mompt
             DateTime date = DateTime.Today;
             string name = title + "-" + date.Year + "-" + date.Month + "-" + date.Day;
             Log.Print(name);
-            bool fileAlreadyExists = Util.ExistsFile(Util.Recordings, name);
+            bool fileAlreadyExists = Util.ExistsFile(Util.RecordingsFolder, name);
             Log.Print(name + fileAlreadyExists.ToString());
             if (fileAlreadyExists)
             {
@@ -166,7 +166,7 @@ namespace Mompt
                 while (fileAlreadyExists == true)
                 {
                     index++;
-                    fileAlreadyExists = Util.ExistsFile(Util.Recordings, name + "_" + index);
+                    fileAlreadyExists = Util.ExistsFile(Util.RecordingsFolder, name + "_" + index);
                 }
                 name = name + "_" + index;
             }

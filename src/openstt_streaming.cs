@@ -108,7 +108,7 @@ namespace Mompt
         {
             this.resolution = resolution;
             Transcoding(kbVideo, kbAudio, transcodeVideo, transcodeAudio, "file", fileName);
-            return "http://" + ip + ":" + (port + 1) + "/" + fileName;
+            return "http://" + ip + ":" + (port + 1) + "/" + fileName + "." + encapsulation.ToLower();
         }
 
         public String TranscodeSaveAndStream(Double resolution, int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, string fileName)
@@ -153,7 +153,7 @@ namespace Mompt
             if (access.StartsWith("file"))
                 arguments += "\"" + rtspURL + "\"";
             else
-                arguments += rtspURL;
+                arguments += "\"" + rtspURL + "\"";
             arguments += sout + "\"#" + command + "\"" + quit;
             proc.StartInfo.Arguments = arguments;
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Xml;
 using Xunit;
 
@@ -42,6 +44,19 @@ namespace Mompt.Tests
             Assert.Equal("video/x-ms-asf", type);
             Get("/missing.asf", out status, out type);
             Assert.Equal(HttpStatusCode.NotFound, status);
+
+            // the type comes from the name's last extension
+            File.WriteAllText(Path.Combine(HostFixture.RunFolder, "momptServer", "Mr.Bean.asf"), "bean");
+            Assert.Equal("bean", Get("/Mr.Bean.asf", out status, out type));
+            Assert.Equal("video/x-ms-asf", type);
+
+            // the server goes on after a folder it does not know, a HEAD and a request without an HTTP version
+            Get("/folder/second.asf", out status, out type);
+            Assert.Equal(HttpStatusCode.NotFound, status);
+            Assert.Equal("second!", Get("/second.asf", out status, out type));
+            Assert.Equal("", Send("HEAD /second.asf HTTP/1.1\r\n\r\n"));
+            Assert.Equal("", Send("GET /second.asf\r\n\r\n"));
+            Assert.Equal("second!", Get("/second.asf", out status, out type));
         }
 
         [Fact]
@@ -60,7 +75,12 @@ namespace Mompt.Tests
             Assert.Equal("7", second.GetAttribute("length"));
             Assert.Null(downloads.DocumentElement.Attributes["url"]);
 
-            Assert.Equal(2, Load("MoMPt.vcfg").GetElementsByTagName("Service", "www.nokia.com/multimedia/video-service").Count);
+            XmlNodeList services = Load("MoMPt.vcfg").GetElementsByTagName("Service", "www.nokia.com/multimedia/video-service");
+            Assert.Equal(2, services.Count);
+            // written at start, on the 24-hour clock
+            DateTime written = File.GetLastWriteTime(Path.Combine(HostFixture.RunFolder, "momptServer", "MoMPt.vcfg"));
+            foreach (XmlElement service in services)
+                Assert.InRange(DateTime.ParseExact(service.GetAttribute("Timestamp").Substring(0, 19), "yyyy-MM-ddTHH:mm:ss", null), written.AddMinutes(-1), written);
             Assert.Equal("MoMPt Recordings Streamings", Load("MoMPtVoDSt.xml").SelectSingleNode("/rss/channel/title").InnerText);
         }
 
@@ -69,6 +89,18 @@ namespace Mompt.Tests
             XmlDocument document = new XmlDocument();
             document.Load(Path.Combine(HostFixture.RunFolder, "momptServer", name));
             return document;
+        }
+
+        // what the file server answers to a request sent as it is
+        private static string Send(string request)
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", 5680))
+            {
+                client.ReceiveTimeout = 10000;
+                byte[] bytes = Encoding.ASCII.GetBytes(request);
+                client.GetStream().Write(bytes, 0, bytes.Length);
+                return new StreamReader(client.GetStream()).ReadToEnd();
+            }
         }
 
         // a file of the file server: its body, status and type

@@ -65,9 +65,10 @@ namespace Mompt.Tests
         [Fact]
         public void LiveTranscodingStartsVlcWithTheChainOfTheEncapsulationAndStopsIt()
         {
-            string input = "rtsp://localhost/live" + Guid.NewGuid().ToString("N");
+            string input = "rtsp://localhost/live " + Guid.NewGuid().ToString("N");
             Assert.Equal("http://127.0.0.1:5679", host.Server.TranscodeAndStream(input, 50, 512, 64, true, true));
             int asf = Vlc(input, "#transcode{vcodec=mp4v,vb=512,scale=0.5,acodec=mp3,ab=64,channels=2}:duplicate{dst=std{access=http,mux=asf,dst=127.0.0.1:5679}}");
+            Assert.Contains(input, File.ReadAllText("/proc/" + asf + "/cmdline").Split('\0')); // one argument, spaces and all
             Assert.Equal("http://127.0.0.1:5679", host.Server.TranscodeAndStream(input, 50, 512, 64, true, true));
             host.Server.StopVLC();
             HostFixture.WaitFor(() => Stopped(asf));

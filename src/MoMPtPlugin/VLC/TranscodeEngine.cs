@@ -150,7 +150,7 @@ namespace Mompt
             }
             else
             {
-                command += StripQuotes(rtspURL);
+                command += "\"" + StripQuotes(rtspURL) + "\"";
             }
             command += sout + "\"#" + stream + "\"" + quit;
 

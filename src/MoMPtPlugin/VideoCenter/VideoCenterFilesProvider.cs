@@ -54,7 +54,7 @@ namespace Mompt
             section.Add("Type", "LiveTV");
             section.Add("Protocol", "XMLTV");
             section.Add("ProviderID", ID);
-            section.Add("Timestamp", DateTime.Now.ToString("yyyy-MM-ddThh:mm:ss.OZ"));
+            section.Add("Timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.OZ"));
             section.Add("entryServiceURI", "http://" + ip + ":" + port + "/" + config.XmlTvFile);
             section.Add("entryIconURI", icon);
             section.Add("section" + (++count), "ServiceDetails");
@@ -73,7 +73,7 @@ namespace Mompt
             section.Add("Type", "VC");
             section.Add("Protocol", "RSS2.0");
             section.Add("ProviderID", ID_DL);
-            section.Add("Timestamp", DateTime.Now.ToString("yyyy-MM-ddThh:mm:ss.OZ"));
+            section.Add("Timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.OZ"));
             section.Add("entryServiceURI", "http://" + ip + ":" + port + "/" + config.RSSDownloadingVCFile);
             section.Add("entryIconURI", icon);
             section.Add("section" + (++count), "ServiceDetails");

@@ -186,7 +186,7 @@ namespace Mompt
             DateTime dt = DateTime.Today;
             String name = title + "-" + dt.Year + "-" + dt.Month + "-" + dt.Day;
             Log.Print(name);
-            bool exist = Util.ExistsFile(config.Recordings, name);
+            bool exist = Util.ExistsFile(config.RecordingsFolder, name);
             Log.Print(name + exist);
             if (exist)
             {
@@ -194,7 +194,7 @@ namespace Mompt
                 while (exist)
                 {
                     i++;
-                    exist = Util.ExistsFile(config.Recordings, name + "_" + i);
+                    exist = Util.ExistsFile(config.RecordingsFolder, name + "_" + i);
                 }
 
                 name = name + "_" + i;

@@ -44,7 +44,7 @@ namespace Mompt
             String sMimeExt = "";
 
             sRequestedFile = sRequestedFile.ToLower();
-            int iStartPos = sRequestedFile.IndexOf(".");
+            int iStartPos = sRequestedFile.LastIndexOf(".");
             sFileExt = sRequestedFile.Substring(iStartPos);
 
             try
@@ -106,7 +106,7 @@ namespace Mompt
             return "";
         }//GetLocalPath
 
-        public void SendHeader(string sHttpVersion, string sMIMEHeader, int iTotBytes, string sStatusCode, ref Socket mySocket)
+        public void SendHeader(string sHttpVersion, string sMIMEHeader, long iTotBytes, string sStatusCode, ref Socket mySocket)
         {
             String sBuffer = "";
 
@@ -163,81 +163,89 @@ namespace Mompt
             {
                 Socket mySocket = myListener.AcceptSocket();
 
-                if (mySocket.Connected)
+                try
                 {
-                    Byte[] bReceive = new Byte[1024];
-                    mySocket.Receive(bReceive, bReceive.Length, SocketFlags.None);
-                    String sBuffer = Encoding.ASCII.GetString(bReceive);
-
-                    // only the GET method is supported
-                    if (sBuffer.Substring(0, 3) != "GET")
+                    if (mySocket.Connected)
                     {
-                        mySocket.Close();
-                        return;
-                    }
+                        Byte[] bReceive = new Byte[1024];
+                        mySocket.Receive(bReceive, bReceive.Length, SocketFlags.None);
+                        String sBuffer = Encoding.ASCII.GetString(bReceive);
 
-                    iStartPos = sBuffer.IndexOf("HTTP", 1);
-                    String sHttpVersion = sBuffer.Substring(iStartPos, 8);
-                    sRequest = sBuffer.Substring(0, iStartPos - 1);
-                    sRequest = sRequest.Replace("\\", "/");
-
-                    if (sRequest.IndexOf(".") < 1 && !sRequest.EndsWith("/"))
-                    {
-                        sRequest = sRequest + "/";
-                    }
-
-                    iStartPos = sRequest.LastIndexOf("/") + 1;
-                    sRequestedFile = sRequest.Substring(iStartPos);
-                    sDirName = sRequest.Substring(sRequest.IndexOf("/"), sRequest.LastIndexOf("/") - 3);
-
-                    if (sDirName == "/")
-                        sLocalDir = sMyWebServerRoot;
-                    else
-                        sLocalDir = GetLocalPath(sMyWebServerRoot, sDirName);
-
-                    if (sLocalDir.Length == 0)
-                    {
-                        sErrorMessage = "<H2>Error!! Requested Directory does not exists</H2><Br>";
-                        SendError(sErrorMessage, sHttpVersion, ref mySocket);
-                    }
-                    else if (sRequestedFile.Length == 0)
-                    {
-                        sErrorMessage = "<H2>Error!! No Default File Name Specified</H2>";
-                        SendError(sErrorMessage, sHttpVersion, ref mySocket);
-                        mySocket.Close();
-                    }
-                    else
-                    {
-                        String sMimeType = GetMimeType(sRequestedFile);
-                        sPhysicalFilePath = sLocalDir + sRequestedFile;
-
-                        if (!File.Exists(sPhysicalFilePath))
+                        // only the GET method is supported
+                        if (sBuffer.Substring(0, 3) != "GET")
                         {
-                            sErrorMessage = "<H2>404 Error! File Does Not Exists...</H2>";
+                            mySocket.Close();
+                            continue;
+                        }
+
+                        iStartPos = sBuffer.IndexOf("HTTP", 1);
+                        String sHttpVersion = sBuffer.Substring(iStartPos, 8);
+                        sRequest = sBuffer.Substring(0, iStartPos - 1);
+                        sRequest = sRequest.Replace("\\", "/");
+
+                        if (sRequest.IndexOf(".") < 1 && !sRequest.EndsWith("/"))
+                        {
+                            sRequest = sRequest + "/";
+                        }
+
+                        iStartPos = sRequest.LastIndexOf("/") + 1;
+                        sRequestedFile = sRequest.Substring(iStartPos);
+                        sDirName = sRequest.Substring(sRequest.IndexOf("/"), sRequest.LastIndexOf("/") - 3);
+
+                        if (sDirName == "/")
+                            sLocalDir = sMyWebServerRoot;
+                        else
+                            sLocalDir = GetLocalPath(sMyWebServerRoot, sDirName);
+
+                        if (sLocalDir.Length == 0)
+                        {
+                            sErrorMessage = "<H2>Error!! Requested Directory does not exists</H2><Br>";
                             SendError(sErrorMessage, sHttpVersion, ref mySocket);
+                            mySocket.Close();
+                        }
+                        else if (sRequestedFile.Length == 0)
+                        {
+                            sErrorMessage = "<H2>Error!! No Default File Name Specified</H2>";
+                            SendError(sErrorMessage, sHttpVersion, ref mySocket);
+                            mySocket.Close();
                         }
                         else
                         {
-                            int iTotBytes = 0;
-                            sResponse = "";
+                            String sMimeType = GetMimeType(sRequestedFile);
+                            sPhysicalFilePath = sLocalDir + sRequestedFile;
 
-                            FileStream fs = new FileStream(sPhysicalFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                            BinaryReader reader = new BinaryReader(fs);
-                            byte[] bytes = new byte[fs.Length];
-                            int read;
-                            while ((read = reader.Read(bytes, 0, bytes.Length)) != 0)
+                            if (!File.Exists(sPhysicalFilePath))
                             {
-                                sResponse = sResponse + Encoding.ASCII.GetString(bytes, 0, read);
-                                iTotBytes = iTotBytes + read;
+                                sErrorMessage = "<H2>404 Error! File Does Not Exists...</H2>";
+                                SendError(sErrorMessage, sHttpVersion, ref mySocket);
                             }
-                            reader.Close();
-                            fs.Close();
+                            else
+                            {
+                                int iTotBytes = 0;
+                                sResponse = "";
 
-                            SendHeader(sHttpVersion, sMimeType, iTotBytes, " 200 OK", ref mySocket);
-                            SendToBrowser(bytes, ref mySocket);
+                                FileStream fs = new FileStream(sPhysicalFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                                BinaryReader reader = new BinaryReader(fs);
+                                byte[] bytes = new byte[65536];
+                                SendHeader(sHttpVersion, sMimeType, fs.Length, " 200 OK", ref mySocket);
+                                int read;
+                                while ((read = reader.Read(bytes, 0, bytes.Length)) != 0)
+                                {
+                                    Array.Resize(ref bytes, read); // the last piece may be shorter
+                                    SendToBrowser(bytes, ref mySocket);
+                                    iTotBytes = iTotBytes + read;
+                                }
+                                reader.Close();
+                                fs.Close();
+                            }
+                            mySocket.Close();
                         }
-                        mySocket.Close();
                     }
+                }
+                catch (Exception ex)
+                {
+                    Log.Exception(ex);
+                    mySocket.Close();
                 }
             }//while
         }//StartListen
