@@ -150,10 +150,7 @@ namespace Mompt
             String command = GetCommand(kbVideo, kbAudio, transcodeVideo, transcodeAudio, access, fileName);
 
             arguments = input;
-            if (access.StartsWith("file"))
-                arguments += "\"" + rtspURL + "\"";
-            else
-                arguments += "\"" + rtspURL + "\"";
+            arguments += "\"" + rtspURL + "\"";
             arguments += sout + "\"#" + command + "\"" + quit;
             proc.StartInfo.Arguments = arguments;
 

@@ -144,14 +144,7 @@ namespace Mompt
 
             string stream = StripQuotes(GetCommand(kbVideo, kbAudio, transcodeVideo, transcodeAudio, access, fileName));
             command = input;
-            if (access.StartsWith("file"))
-            {
-                command += "\"" + StripQuotes(rtspURL) + "\"";
-            }
-            else
-            {
-                command += "\"" + StripQuotes(rtspURL) + "\"";
-            }
+            command += "\"" + StripQuotes(rtspURL) + "\"";
             command += sout + "\"#" + stream + "\"" + quit;
 
             proc.StartInfo.Arguments = command;

@@ -157,7 +157,6 @@ namespace Mompt
             String sLocalDir;
             String sMyWebServerRoot = config.ServerRecordings;
             String sPhysicalFilePath = "";
-            String sResponse = "";
 
             while (true)
             {
@@ -221,9 +220,6 @@ namespace Mompt
                             }
                             else
                             {
-                                int iTotBytes = 0;
-                                sResponse = "";
-
                                 FileStream fs = new FileStream(sPhysicalFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                                 BinaryReader reader = new BinaryReader(fs);
                                 byte[] bytes = new byte[65536];
@@ -233,7 +229,6 @@ namespace Mompt
                                 {
                                     Array.Resize(ref bytes, read); // the last piece may be shorter
                                     SendToBrowser(bytes, ref mySocket);
-                                    iTotBytes = iTotBytes + read;
                                 }
                                 reader.Close();
                                 fs.Close();
