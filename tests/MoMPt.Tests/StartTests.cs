@@ -50,10 +50,8 @@ namespace Mompt.Tests
             Assert.Equal("bean", Get("/Mr.Bean.asf", out status, out type));
             Assert.Equal("video/x-ms-asf", type);
 
-            // the server goes on after a folder it does not know, a HEAD and a request without an HTTP version
-            Get("/folder/second.asf", out status, out type);
-            Assert.Equal(HttpStatusCode.NotFound, status);
-            Assert.Equal("second!", Get("/second.asf", out status, out type));
+            // the server ends the connection after a folder it does not know, and goes on after a HEAD and a request without an HTTP version
+            Assert.StartsWith("HTTP/1.1 404 Not Found", Send("GET /folder/second.asf HTTP/1.1\r\n\r\n"));
             Assert.Equal("", Send("HEAD /second.asf HTTP/1.1\r\n\r\n"));
             Assert.Equal("", Send("GET /second.asf\r\n\r\n"));
             Assert.Equal("second!", Get("/second.asf", out status, out type));

@@ -119,6 +119,7 @@ namespace Mompt
             sBuffer += "Server: cx1193719-b\r\n";
             sBuffer = sBuffer + "Content-Type: " + sMIMEHeader + "\r\n";
             sBuffer += "Accept-Ranges: bytes\r\n";
+            sBuffer += "Connection: close\r\n"; // each answer ends its connection
             sBuffer = sBuffer + "Content-Length: " + iTotBytes + "\r\n\r\n";
 
             Byte[] bSendData = Encoding.ASCII.GetBytes(sBuffer);
