@@ -163,7 +163,7 @@ namespace Mompt
             encapsulation = xml.GetValue(Util.VlcSection, Util.EncapsulationEntry).ToString();
         }
         
-        private String GetCommand(int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, String acess, string fileName)
+        private String GetCommand(int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, String access, string fileName)
         {
             GetConfiguration(encapsulation);
             
@@ -176,7 +176,7 @@ namespace Mompt
             else if (transcodeAudio)
                 stream = TranscodeAudio(kbAudio) + ":";
 
-            stream += Stream(acess, fileName);
+            stream += Stream(access, fileName);
 
             return stream;
         }

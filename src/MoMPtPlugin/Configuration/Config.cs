@@ -100,7 +100,7 @@ namespace Mompt
             get { return serverRecordings; }
         }
 
-        public string MomptXlm
+        public string MomptXml
         {
             get { return xmlName; }
             set { xmlName = value; }

@@ -11,7 +11,7 @@ namespace Mompt
         private string port;
         private string encapsulation;
         private string serviceFile;
-        private string echannge;
+        private string echange;
         private string propagator;
         private string xmlTV;
         private string rssDownloading;
@@ -27,7 +27,7 @@ namespace Mompt
             port = xmlreader.GetValue(mompt.element, "port"); 
             encapsulation = xmlreader.GetValue(mompt.section, mompt.entryEncapsulation); 
             serviceFile = xmlreader.GetValue(mompt.element, "serviceFile");
-            echannge = xmlreader.GetValue(mompt.element, "echange"); 
+            echange = xmlreader.GetValue(mompt.element, "echange"); 
             propagator = xmlreader.GetValue(mompt.element, "propagator");
             xmlTV = xmlreader.GetValue(mompt.element, "xmlTV"); 
             rssDownloading = xmlreader.GetValue(mompt.element, "rssDownloading");
@@ -36,7 +36,7 @@ namespace Mompt
             Util.CreateDirectory(recordings);
             Util.CreateDirectory(serverRecordings);
             Util.CreateDirectory(serviceFile);
-            Util.CreateDirectory(echannge);
+            Util.CreateDirectory(echange);
             Util.CreateDirectory(propagator);
             Util.CreateDirectory(xmlTV);
             Util.CreateDirectory(rssDownloading);
@@ -98,7 +98,7 @@ namespace Mompt
         {
             get
             {
-                return echannge;
+                return echange;
             }
         }
 

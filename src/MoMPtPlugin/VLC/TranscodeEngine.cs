@@ -27,7 +27,7 @@ namespace Mompt
 
         string quit = " vlc:quit";
         private int audioChannels = 2;
-        XmlProvider xml = new XmlProvider(Config.GetInstance().MomptXlm);
+        XmlProvider xml = new XmlProvider(Config.GetInstance().MomptXml);
 
         public TranscodeEngine(string ip)
         {
@@ -166,7 +166,7 @@ namespace Mompt
             
         }
 
-        private string GetCommand(int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, string acess, string fileName)
+        private string GetCommand(int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, string access, string fileName)
         {
             GetConfiguration(encapsulation);
             string command = "";
@@ -185,7 +185,7 @@ namespace Mompt
                     {
                         command = TranscodeAudio(kbAudio) + ":";
                     }
-            command += Stream(acess, fileName);
+            command += Stream(access, fileName);
             return command;
         }
 
@@ -244,9 +244,9 @@ namespace Mompt
             string command = "";
             if (access.Equals("file"))
             {
-                string recordingsDiretory = Config.GetInstance().ServerRecordings;
-                Util.CreateDirectory(recordingsDiretory);
-                command += "dst=std{access=" + access + ",mux=" + encapsulation.ToLower() + ",dst=" + recordingsDiretory + fileName + "." + encapsulation.ToLower() + "}";
+                string recordingsDirectory = Config.GetInstance().ServerRecordings;
+                Util.CreateDirectory(recordingsDirectory);
+                command += "dst=std{access=" + access + ",mux=" + encapsulation.ToLower() + ",dst=" + recordingsDirectory + fileName + "." + encapsulation.ToLower() + "}";
             }
             else
                 command += "dst=std{access=" + access + ",mux=" + encapsulation.ToLower() + ",dst=" + ip + ":" + port + "}";

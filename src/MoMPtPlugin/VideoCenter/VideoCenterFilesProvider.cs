@@ -146,7 +146,7 @@ namespace Mompt
 
         private string getEncapsulation()
         {
-            XmlProvider mompt = new XmlProvider(Mompt.Config.GetInstance().MomptXlm);
+            XmlProvider mompt = new XmlProvider(Mompt.Config.GetInstance().MomptXml);
             Queue<string> requiredXpath = new Queue<string>();
             requiredXpath.Enqueue("vlc");
             requiredXpath.Enqueue("encapsulation");
