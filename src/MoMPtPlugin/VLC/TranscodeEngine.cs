@@ -139,11 +139,8 @@ namespace Mompt
 
         private string StartProcess(int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, string access, string fileName)
         {
-            string command = "";
-
-
             string stream = StripQuotes(GetCommand(kbVideo, kbAudio, transcodeVideo, transcodeAudio, access, fileName));
-            command = input;
+            string command = input;
             command += "\"" + StripQuotes(rtspURL) + "\"";
             command += sout + "\"#" + stream + "\"" + quit;
 
@@ -227,9 +224,8 @@ namespace Mompt
 
         private string Stream(string access, string fileName)
         {
-            string stream = "";
             string[] accessType = access.Split(';');
-            stream = GetStreamCommand(accessType[0], fileName);
+            string stream = GetStreamCommand(accessType[0], fileName);
 
             if (accessType.Length > 1)
             {

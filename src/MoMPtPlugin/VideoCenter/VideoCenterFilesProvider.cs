@@ -150,8 +150,7 @@ namespace Mompt
             Queue<string> requiredXpath = new Queue<string>();
             requiredXpath.Enqueue("vlc");
             requiredXpath.Enqueue("encapsulation");
-            string value = mompt.GetValue(requiredXpath).ToString();
-            return value;
+            return mompt.GetValue(requiredXpath).ToString();
         }
 
         /*=======================================================================*/

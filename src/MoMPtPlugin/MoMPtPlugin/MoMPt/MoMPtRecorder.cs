@@ -89,7 +89,7 @@ namespace Mompt
 
             foreach (Recording rec in recordings) {
               
-                if (File.Exists(( rec.FileName))){
+                if (File.Exists(rec.FileName)){
              
                 
                     recording.idRecording = rec.IdRecording;

@@ -202,11 +202,8 @@ namespace Mompt
 
             try
             {
-                double res = resolution;
-                double resol = res / 100;
-
                 vlc.StreamURL = streamUrl;
-                String url = vlc.TranscodingAndStream(resol, kbVideo, kbAudio,
+                String url = vlc.TranscodingAndStream(resolution / 100.0, kbVideo, kbAudio,
                         transcodeVideo, transcodeAudio);
                 Log.Print("init:   " + vlc.Proc.Id);
 
