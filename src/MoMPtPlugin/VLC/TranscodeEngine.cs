@@ -99,7 +99,7 @@ namespace Mompt
         {
             this.resolution = resolution;
             Transcoding(kbVideo, kbAudio, transcodeVideo, transcodeAudio, "file", fileName);
-            return "http://" + ip + ":" + (port + 1) + "/" + fileName + "." + encapsulation.ToLower();
+            return "http://" + ip + ":" + RecordingsServer.ServerPort() + "/" + fileName + "." + encapsulation.ToLower();
         }
         public string TranscodeSaveAndStream(double resolution, int kbVideo, int kbAudio, bool transcodeVideo, bool transcodeAudio, string fileName)
         {

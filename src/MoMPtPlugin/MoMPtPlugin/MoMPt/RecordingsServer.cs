@@ -18,7 +18,7 @@ namespace Mompt
         {
             try
             {
-                int serverPort = config.Port + 2;
+                int serverPort = ServerPort();
                 myListener = new TcpListener(Util.LocalIP(), serverPort);
                 myListener.Start();
                 Thread listenThread = new Thread(new ThreadStart(StartListen));
